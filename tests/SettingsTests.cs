@@ -1,4 +1,3 @@
-using rxpod_wpf;
 using Xunit;
 
 namespace rxpod_wpf.Tests

@@ -11,7 +11,7 @@ CREATE TABLE IF NOT EXISTS `boxList` (
   `boxid` INT NOT NULL PRIMARY KEY
 );
 
--- binid: 0-6 awaiting collection (5 processing, 6 ready), 1 unprocessed, 3 delivered,
+-- binid: 0, 2, 4, 5 (processing) and 6 (ready) await collection, 1 unprocessed, 3 delivered,
 -- 7 collected, 8 returned to shelf. pod: a signature PNG in base64, or a code such as STAFF.
 CREATE TABLE IF NOT EXISTS `scriptList` (
   `script_id` INT NOT NULL,

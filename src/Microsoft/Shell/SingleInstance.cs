@@ -5,7 +5,6 @@
  * ISingleInstanceApp.SignalExternalCommandLineArgs on the first application's dispatcher.
  */
 using System;
-using System.Collections.Generic;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
