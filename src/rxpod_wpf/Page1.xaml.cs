@@ -32,9 +32,8 @@ namespace rxpod_wpf
 
         private void webBrowser_Navigating(object sender, NavigatingCancelEventArgs e)
         {
-            // This is a substring test on the lowercased host, so any subdomain of the allowed
-            // name passes.
-            if (!(e.Uri.DnsSafeHost.ToLower().Contains("supplier.example")))
+            // The lowercased host must be the allowed name itself or one of its subdomains.
+            if (!(("." + e.Uri.DnsSafeHost.ToLower()).EndsWith(".supplier.example")))
             {
                 e.Cancel = true;
             }

@@ -53,6 +53,7 @@ namespace rxpod_wpf
                 // The reader thread receives the TcpClient as its argument and closes it when its
                 // loop ends.
                 clientThread = new Thread(new ParameterizedThreadStart(receiveMessage));
+                clientThread.IsBackground = true;
                 clientThread.Start(tcpClient);
             }
             catch

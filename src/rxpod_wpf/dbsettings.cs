@@ -44,7 +44,7 @@ namespace rxpod_wpf
             // The caller must pass an upper-case prefix to match the stored keys, and an unknown
             // prefix throws KeyNotFoundException. Example: prefix0 "ab" with Database "db1" is
             // stored as "AB", which gives a string containing database=db1.
-            return string.Format(DBsettings_base.MySQLDBFreeConnectString, prefixes[str]);
+            return DBsettings_base.MySQLDBFreeConnectString.Replace("{0}", prefixes[str]);
 
         }
        

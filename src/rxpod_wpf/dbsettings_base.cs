@@ -105,8 +105,8 @@ namespace rxpod_wpf
         }
 
         /// <summary>
-        /// The database is written as a literal "{0}" so the result can be passed to string.Format
-        /// a second time, as getConnectStringForPrefix does to pick a database per prefix.
+        /// The database is written as a literal "{0}", which getConnectStringForPrefix replaces with
+        /// a prefix's database.
         /// </summary>
         public static String MySQLDBFreeConnectString
         {

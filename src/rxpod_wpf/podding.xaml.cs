@@ -60,7 +60,7 @@ namespace rxpod_wpf
                     encoder.Frames.Add(BitmapFrame.Create(bmp));
                     MemoryStream ms = new MemoryStream();
                     encoder.Save(ms);
-                    byte[] arrImg = new byte[ms.Length + 2];
+                    byte[] arrImg = new byte[ms.Length];
                     ms.Seek(0, SeekOrigin.Begin);
                     ms.Read(arrImg, 0, Convert.ToInt32(ms.Length));
                     ms.Close();
@@ -89,7 +89,7 @@ namespace rxpod_wpf
                     encoder.Frames.Add(BitmapFrame.Create(bmp));
                     MemoryStream ms = new MemoryStream();
                     encoder.Save(ms);
-                    byte[] arrImg = new byte[ms.Length + 2];
+                    byte[] arrImg = new byte[ms.Length];
                     ms.Seek(0, SeekOrigin.Begin);
                     ms.Read(arrImg, 0, Convert.ToInt32(ms.Length));
                     ms.Close();
