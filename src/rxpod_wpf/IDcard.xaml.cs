@@ -43,7 +43,7 @@ namespace rxpod_wpf
 
         public void reload()
         {
-            System.Data.DataTable personalDetails = new System.Data.DataTable();
+            System.Data.DataTable orders = new System.Data.DataTable();
             String detailsQuery = @"SELECT *
                                          FROM `tblpatients`
                                          WHERE `number` = @number";
@@ -80,16 +80,16 @@ namespace rxpod_wpf
                 MySqlCommand cmd2 = new MySqlCommand(ordersSummaryQuery, conn2);
                 cmd2.Parameters.AddWithValue("@patientId", base_functions.getID(backend.idcard));
                 MySqlDataReader ordersSummaryMysqlDataReader = cmd2.ExecuteReader();
-                int picount = 0, ocount = 0;
+                int readyCount = 0, processingCount = 0;
                 while (ordersSummaryMysqlDataReader.Read())
                 {
                     switch (ordersSummaryMysqlDataReader["binid"].ToString())
                     {
                         case "5":
-                            ocount = Convert.ToInt32(ordersSummaryMysqlDataReader["count"]);
+                            processingCount = Convert.ToInt32(ordersSummaryMysqlDataReader["count"]);
                             break;
                         case "6":
-                            picount = Convert.ToInt32(ordersSummaryMysqlDataReader["count"]);
+                            readyCount = Convert.ToInt32(ordersSummaryMysqlDataReader["count"]);
                             break;
                     }
                 }
@@ -97,39 +97,39 @@ namespace rxpod_wpf
                 // Example: 2 items in bin 5 and 1 in bin 6 give "You have 3 items outstanding of
                 // which 1 are ready for collection". When only bin 5 has items, the shorter
                 // message is used.
-                if (picount == 0 && ocount == 0)
+                if (readyCount == 0 && processingCount == 0)
                 {
                     txtSubText.Text = "You have nothing outstanding";
                 }
-                else if (picount == 0)
+                else if (readyCount == 0)
                 {
-                    txtSubText.Text = String.Format("You have {0} items outstanding", ocount);
+                    txtSubText.Text = String.Format("You have {0} items outstanding", processingCount);
                 }
                 else
                 {
-                    txtSubText.Text = String.Format("You have {0} items outstanding of which {1} are ready for collection", ocount + picount, picount);
+                    txtSubText.Text = String.Format("You have {0} items outstanding of which {1} are ready for collection", processingCount + readyCount, readyCount);
                 }
             }
 
             // pod is converted to CHAR as cpod so that this string column can be overwritten with
             // display labels below.
-            String patientlist = @"SELECT *, CONVERT(`pod`,CHAR) AS `cpod`
+            String ordersQuery = @"SELECT *, CONVERT(`pod`,CHAR) AS `cpod`
                                   FROM `scriptList`
                                   WHERE `patient_id` = @patientId ORDER BY `script_id` DESC";
-            using (MySqlConnection conn9 = new MySqlConnection(backend.connectionstring))
+            using (MySqlConnection ordersConn = new MySqlConnection(backend.connectionstring))
             {
-                // Fill opens and closes the connection itself, which is why conn9 is never opened
-                // here.
-                MySqlDataAdapter mySQLAdapter = new MySqlDataAdapter(patientlist, conn9);
+                // Fill opens and closes the connection itself, which is why ordersConn is never
+                // opened here.
+                MySqlDataAdapter mySQLAdapter = new MySqlDataAdapter(ordersQuery, ordersConn);
                 mySQLAdapter.SelectCommand.Parameters.AddWithValue("@patientId", base_functions.getID(backend.idcard));
-                mySQLAdapter.Fill(personalDetails);
+                mySQLAdapter.Fill(orders);
             }
             // These columns are added after Fill, so they start empty on every row and are filled
             // by the binid switch.
-            personalDetails.Columns.Add("status",typeof(string));
-            personalDetails.Columns.Add("color", typeof(string));
+            orders.Columns.Add("status",typeof(string));
+            orders.Columns.Add("color", typeof(string));
 
-            foreach (System.Data.DataRow row in personalDetails.Rows)
+            foreach (System.Data.DataRow row in orders.Rows)
             {
                 // A NULL pod arrives as DBNull, whose ToString is empty, so it shows as "N/A".
                 // NOPOD and any unlisted code both show "Signature".
@@ -189,7 +189,7 @@ namespace rxpod_wpf
                 
 
             }
-            dgOrders.ItemsSource = personalDetails.DefaultView;
+            dgOrders.ItemsSource = orders.DefaultView;
 
         }
 

@@ -175,13 +175,13 @@ namespace rxpod_wpf
             {
                 System.Threading.Thread thread = new System.Threading.Thread(delegate()
                 {
-                    int binary = 3;
+                    int seconds = 3;
                     do
                     {
-                        errorBox(string.Format("System will shutdown in {0} seconds...", binary), 1);
+                        errorBox(string.Format("System will shutdown in {0} seconds...", seconds), 1);
                         System.Threading.Thread.Sleep(1000); //Will sleep for 1000ms (1s)
-                        binary--;
-                    } while (binary > 0);
+                        seconds--;
+                    } while (seconds > 0);
                     terminator();
                 });
                 thread.Start();

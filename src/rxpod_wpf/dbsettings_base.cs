@@ -126,27 +126,28 @@ namespace rxpod_wpf
         }
        /// <summary>
        /// Uses the directory that contains FileDB, with a trailing backslash, as the data source.
-       /// Trace for C:\data\file.dbc: the three segments set dinc to 3. After "C:", conREP is C:\
-       /// and dinc drops to 2. After "data", conREP is C:\data\, dinc is 2, and that string is
-       /// returned. A path with no backslash never brings dinc to 2, so it yields "".
+       /// Trace for C:\data\file.dbc: the three segments set segmentsLeft to 3. After "C:", folder
+       /// is C:\ and segmentsLeft drops to 2. After "data", folder is C:\data\, segmentsLeft is 2,
+       /// and that string is returned. A path with no backslash never brings segmentsLeft to 2, so
+       /// it yields "".
        /// </summary>
        public static String ProscriptFreeConnectString
        {
            get
            {
                String[] filepath = FileDB.ToString().Split('\\');
-               int dinc = filepath.Count();
-               String conREP = "";
+               int segmentsLeft = filepath.Count();
+               String folder = "";
                foreach (String dir in filepath)
                {
-                   conREP += dir+"\\";
-                   if (dinc == 2)
+                   folder += dir+"\\";
+                   if (segmentsLeft == 2)
                    {
-                       return string.Format("Provider=VFPOLEDB.1;Data Source={0}", conREP);
+                       return string.Format("Provider=VFPOLEDB.1;Data Source={0}", folder);
                    }
                    else
                    {
-                       dinc--;
+                       segmentsLeft--;
                    }
                }
                return "";
