@@ -199,8 +199,7 @@ namespace rxpod_wpf
         /// </summary>
         private void Page_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            Object senderItem = e.OriginalSource;
-            if(FindVisualParent<DataGrid>(senderItem as DependencyObject) == null){
+            if(FindVisualParent<DataGrid>(e.OriginalSource as DependencyObject) == null){
                  backend.goHome();
             }
         }

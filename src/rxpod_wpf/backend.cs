@@ -107,7 +107,7 @@ namespace rxpod_wpf
                 sendMessage(string.Format("SCRIPTS:{0}", string.Join(",",scripts.Select(x => x.ToString()).ToArray())));
             }
             else {
-                sendMessage(string.Format("SCRIPTS"));
+                sendMessage("SCRIPTS");
             }
         }
         private static void sendPatient() {
@@ -348,12 +348,11 @@ namespace rxpod_wpf
             }
         }
         public static void outstanding() {
-            int? patid = patientid;
             string query = string.Format(
                        @"SELECT `labelled`.`count` AS `labelled`, `dispensed`.`count` AS `dispensed`
                                          FROM   (SELECT COUNT(`binid`) AS `count` FROM `scriptList` WHERE `patient_id` = '{0}' AND `binid` = '5') AS `labelled`,
                                                 (SELECT COUNT(`binid`) AS `count` FROM `scriptList` WHERE `patient_id` = '{0}' AND `binid` = '6') AS `dispensed`",
-                       patid);
+                       patientid);
                 using (MySql.Data.MySqlClient.MySqlConnection conn = new MySql.Data.MySqlClient.MySqlConnection(connectionstring))
                 {
                     conn.Open();

@@ -9,16 +9,14 @@ namespace rxpod_wpf
     {
         public static bool isNumeric(object Expression)
         {
-            bool isNum;
             double retNum;
-            isNum = Double.TryParse(Convert.ToString(Expression), System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out retNum);
-            return isNum;
+            return Double.TryParse(Convert.ToString(Expression), System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out retNum);
         }
         public static bool isID(string _id){
             string retVal = stripZone(_id);
             if (retVal != null)
             {
-                if (retVal.ToString().StartsWith("I") && isNumeric(retVal.ToString().Replace("I", "")))
+                if (retVal.StartsWith("I") && isNumeric(retVal.Replace("I", "")))
                 {
                     return true;
                 }
@@ -55,7 +53,7 @@ namespace rxpod_wpf
             string retVal = stripZone(_box);
             if (retVal != null)
             {
-                if (retVal.ToString().StartsWith("B") && isNumeric(retVal.ToString().Replace("B", "")))
+                if (retVal.StartsWith("B") && isNumeric(retVal.Replace("B", "")))
                 {
                     return true;
                 }
@@ -92,7 +90,7 @@ namespace rxpod_wpf
             string retVal = stripZone(_script);
             if (retVal != null)
             {
-                if (isNumeric(retVal.ToString().Replace("PRX", "")))
+                if (isNumeric(retVal.Replace("PRX", "")))
                 {
                     return true;
                 }

@@ -25,17 +25,17 @@ namespace rxpod_wpf
                 prefixes.Add(xmlSettings.GetSetting(string.Format("General/Prefixes/prefix{0}/Prefix", x), "").ToUpper(), xmlSettings.GetSetting(string.Format("General/Prefixes/prefix{0}/Database", x), ""));
                 x += 1;
             }
-            DBsettings_base.FileDB = ((string)(xmlSettings.GetSetting("Proscript/Database", "")));
-            DBsettings_base.Ip = ((string)(xmlSettings.GetSetting("MySQL/IP", "")));
+            DBsettings_base.FileDB = xmlSettings.GetSetting("Proscript/Database", "");
+            DBsettings_base.Ip = xmlSettings.GetSetting("MySQL/IP", "");
             // The port is overwritten only when an IP is set and the port differs from 3306;
             // otherwise the field keeps its "3306" default.
-            if ((DBsettings_base.Ip != "") && (((int)(xmlSettings.GetSetting("MySQL/Port", 3306))) != 3306))
+            if ((DBsettings_base.Ip != "") && (xmlSettings.GetSetting("MySQL/Port", 3306) != 3306))
             {
-                DBsettings_base.Port = ((string)(Convert.ToString(xmlSettings.GetSetting("MySQL/Port", 3306))));
+                DBsettings_base.Port = Convert.ToString(xmlSettings.GetSetting("MySQL/Port", 3306));
             }
-            DBsettings_base.Username = ((string)(xmlSettings.GetSetting("MySQL/Username", "")));
-            DBsettings_base.Password = ((string)(xmlSettings.GetSetting("MySQL/Password", "")));
-            DBsettings_base.Database = ((string)(xmlSettings.GetSetting("MySQL/Database", "(none)")));
+            DBsettings_base.Username = xmlSettings.GetSetting("MySQL/Username", "");
+            DBsettings_base.Password = xmlSettings.GetSetting("MySQL/Password", "");
+            DBsettings_base.Database = xmlSettings.GetSetting("MySQL/Database", "(none)");
         }
 
         public static Dictionary<string, string> prefixes = new Dictionary<string, string>();

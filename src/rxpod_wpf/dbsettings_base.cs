@@ -135,7 +135,7 @@ namespace rxpod_wpf
        {
            get
            {
-               String[] filepath = FileDB.ToString().Split('\\');
+               String[] filepath = FileDB.Split('\\');
                int segmentsLeft = filepath.Count();
                String folder = "";
                foreach (String dir in filepath)
